@@ -14,7 +14,7 @@ public class ModbusServerPluginDefinition : ISourcePluginDefinition
 
     public ISourceAdapterFactory CreateAdapterFactory(IServiceProvider services)
     {
-        var logger = (IGarleraLogger?)services.GetService(typeof(IGarleraLogger)) ?? NullGarleraLogger.Instance;
+        var logger = (IAviLogger?)services.GetService(typeof(IAviLogger)) ?? NullAviLogger.Instance;
         return new ModbusServerSourceAdapterFactory(logger);
     }
 
