@@ -28,7 +28,8 @@ var editor = (ModbusServerSourceEditorViewModel)plugin.CreateEditorViewModel(ser
 await editor.SaveCommand.ExecuteAsync(null);
 var adapter = service.Adapter!;
 
-Console.WriteLine("commands: test, browse, refresh, read <id>, write <id> <value>, stop, quit");
+const string Help = "commands: test, browse, refresh, read <id>, write <id> <value>, stop, quit";
+Console.WriteLine(Help);
 string? line;
 while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
 {
@@ -41,7 +42,7 @@ while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
         "read" when parts.Length > 1 => await adapter.ReadAsync(new SourceReadRequest { ItemId = parts[1] }),
         "write" when parts.Length > 2 => await adapter.WriteAsync(new SourceWriteRequest { ItemId = parts[1], Value = Parse(parts[2]) }),
         "stop" => await Stop(),
-        _ => "commands: test, browse, refresh, read <id>, write <id> <value>, stop, quit"
+        _ => Help
     };
     Console.WriteLine(JsonSerializer.Serialize(result, Service.Json));
 }
