@@ -46,7 +46,7 @@ while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
     };
     Console.WriteLine(JsonSerializer.Serialize(result, Service.Json));
 }
-await adapter.StopAsync();
+if (adapter.ConnectionState == SourceConnectionState.Connected) await adapter.StopAsync();
 
 async Task<object> Stop()
 {
