@@ -17,12 +17,13 @@ public class EditorTests
         {
             Name = "Plant",
             Port = 1502,
+            UnitId = 7,
             Points = { new ModbusPointDto { Id = "hr", Area = ModbusPointArea.HoldingRegister, Address = 9, ValueType = SourceValueType.Int32 } },
             ExtraSettings = new() { ["other"] = "kept" }
         };
         var dto = ModbusServerSettingsCodec.ToSourceDto(model);
         var back = ModbusServerSettingsCodec.ToEditorModel(dto);
-        Assert.Equal(1502, back.Port);
+        Assert.Equal((1502, 7), (back.Port, back.UnitId));
         Assert.Equal(("hr", ModbusPointArea.HoldingRegister, 9), (back.Points[0].Id, back.Points[0].Area, back.Points[0].Address));
         Assert.Equal("kept", back.ExtraSettings!["other"]);
         Assert.False(back.ExtraSettings.ContainsKey(ModbusServerSettingsCodec.PointsJsonKey));
@@ -54,7 +55,7 @@ public class EditorTests
     {
         var host = new TestHost();
         var points = Enumerable.Range(0, 25).Select(i => new ModbusPointDto { Id = "p" + i, Name = "P" + i, Address = i }).ToList();
-        var source = ModbusServerSettingsCodec.ToSourceDto(new ModbusSourceEditorModel { Id = Guid.NewGuid(), Name = "Plant", Port = 1502, Points = points });
+        var source = ModbusServerSettingsCodec.ToSourceDto(new ModbusSourceEditorModel { Id = Guid.NewGuid(), Name = "Plant", Port = 1502, Points = points, ExtraSettings = new() { ["other"] = "kept" } });
         var vm = (ModbusServerSourceEditorViewModel)new ModbusServerPluginDefinition().CreateEditorViewModel(host, source);
 
         Assert.Equal(3, vm.TotalPages);
@@ -74,5 +75,6 @@ public class EditorTests
         var dto = ((UpsertSourceRequest)sent.Payload!).Source;
         Assert.Equal((source.Id, "Renamed"), (dto.Id, dto.Name));
         Assert.Equal(25, ModbusServerSettingsCodec.ReadPoints(dto).Count);
+        Assert.Equal("kept", dto.Settings!["other"]);
     }
 }

@@ -20,6 +20,7 @@ public partial class ModbusServerSourceEditorViewModel : ObservableObject, ISour
 {
     private readonly IIpcClient _ipcClient;
     private readonly SourceDto? _originalSource;
+    private readonly Dictionary<string, string>? _extraSettings;
 
     [ObservableProperty]
     private string _name;
@@ -83,6 +84,7 @@ public partial class ModbusServerSourceEditorViewModel : ObservableObject, ISour
         _port = editor.Port > 0 ? editor.Port : 502;
         _unitId = editor.UnitId;
         _notes = editor.Notes ?? "";
+        _extraSettings = editor.ExtraSettings;
 
         foreach (var p in editor.Points)
             Points.Add(p);
@@ -107,7 +109,8 @@ public partial class ModbusServerSourceEditorViewModel : ObservableObject, ISour
                 Port = Port,
                 UnitId = UnitId,
                 Notes = Notes,
-                Points = Points.ToList()
+                Points = Points.ToList(),
+                ExtraSettings = _extraSettings
             };
 
             var dto = ModbusServerSettingsCodec.ToSourceDto(model, null);

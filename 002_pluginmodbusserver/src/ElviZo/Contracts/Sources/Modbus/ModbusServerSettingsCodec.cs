@@ -16,6 +16,9 @@ namespace ElviZo.Contracts.Sources.Modbus
         /// <summary>Settings-map key holding the points JSON.</summary>
         public const string PointsJsonKey = "modbus.pointsJson";
 
+        /// <summary>Settings-map key holding the unit id.</summary>
+        public const string UnitIdKey = "modbus.unitId";
+
         private const string SourceTypeId = "norrelio.plugin.modbusserver";
 
         private static readonly JsonSerializerOptions JsonOptions = new()
@@ -41,6 +44,7 @@ namespace ElviZo.Contracts.Sources.Modbus
                 Enabled = source.Enabled,
                 HostOrUrl = "0.0.0.0",
                 Port = source.Port > 0 ? source.Port : 502,
+                UnitId = settings.TryGetValue(UnitIdKey, out var unitId) && int.TryParse(unitId, out var id) ? id : 0,
                 Notes = source.Notes,
                 Points = ReadPoints(settings),
                 ExtraSettings = CopyExtraSettings(settings)
@@ -51,7 +55,7 @@ namespace ElviZo.Contracts.Sources.Modbus
         /// <summary>
         /// Writes <paramref name="model"/> into <paramref name="target"/> (or a fresh DTO if null)
         /// preserving every extra settings entry. Points are serialized back into
-        /// <see cref="PointsJsonKey"/>.
+        /// <see cref="PointsJsonKey"/>, the unit id into <see cref="UnitIdKey"/>.
         /// </summary>
         public static SourceDto ToSourceDto(ModbusSourceEditorModel model, SourceDto? target = null)
         {
@@ -70,6 +74,7 @@ namespace ElviZo.Contracts.Sources.Modbus
                 ? new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
                 : new Dictionary<string, string>(model.ExtraSettings, StringComparer.OrdinalIgnoreCase);
 
+            settings[UnitIdKey] = model.UnitId.ToString();
             settings[PointsJsonKey] = JsonSerializer.Serialize(model.Points ?? new List<ModbusPointDto>(), JsonOptions);
 
             dto.Settings = settings;
