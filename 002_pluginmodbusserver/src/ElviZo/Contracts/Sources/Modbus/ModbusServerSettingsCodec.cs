@@ -108,9 +108,10 @@ namespace ElviZo.Contracts.Sources.Modbus
 
         private static Dictionary<string, string> CopyExtraSettings(IDictionary<string, string> settings)
         {
-            // Preserve everything verbatim except the points key (we rewrite that on save).
+            // Preserve everything verbatim except the points and unit id keys (we rewrite those on save).
             return settings
-                .Where(kv => !string.Equals(kv.Key, PointsJsonKey, StringComparison.OrdinalIgnoreCase))
+                .Where(kv => !string.Equals(kv.Key, PointsJsonKey, StringComparison.OrdinalIgnoreCase)
+                          && !string.Equals(kv.Key, UnitIdKey, StringComparison.OrdinalIgnoreCase))
                 .ToDictionary(kv => kv.Key, kv => kv.Value, StringComparer.OrdinalIgnoreCase);
         }
     }
