@@ -7,7 +7,7 @@ namespace EasyModbus
 {
     public class CLogHelper
     {
-        public static CLogHelper InsTance { get; set; }= GetCLogHelper.CLogHelperInstance;
+        public static CLogHelper Instance { get; set; }= GetCLogHelper.CLogHelperInstance;
 
         static class GetCLogHelper
         {

@@ -80,7 +80,7 @@ namespace EasyModbus
             string endPoint = tcpClient.Client.RemoteEndPoint.ToString();
             Client client = new Client { tcpClient = tcpClient };
             handler.Change(client, true);
-            CLogHelper.InsTance.Information("Client connected: " + endPoint);
+            CLogHelper.Instance.Information("Client connected: " + endPoint);
             NumberOfConnectedClientsChanged?.Invoke();
             try
             {
@@ -112,7 +112,7 @@ namespace EasyModbus
             }
             tcpClient.Close();
             handler.Change(client, false);
-            CLogHelper.InsTance.Information("Client disconnected: " + endPoint);
+            CLogHelper.Instance.Information("Client disconnected: " + endPoint);
             NumberOfConnectedClientsChanged?.Invoke();
         }
 
@@ -202,7 +202,7 @@ namespace EasyModbus
 
         private static byte[] ExceptionResponse(byte functionCode, byte exceptionCode)
         {
-            CLogHelper.InsTance.Error("Request with function code " + functionCode + " not handled, exception " + exceptionCode);
+            CLogHelper.Instance.Error("Request with function code " + functionCode + " not handled, exception " + exceptionCode);
             return new byte[] { (byte)(functionCode | 0x80), exceptionCode };
         }
 

@@ -19,7 +19,7 @@ if (args.Length == 0)
     return;
 }
 var source = JsonSerializer.Deserialize<SourceDto>(File.ReadAllText(args[0]))!;
-CLogHelper.InsTance.SaveLog = true;
+CLogHelper.Instance.SaveLog = true;
 
 var plugin = new ModbusServerPluginDefinition();
 var service = new Service();

@@ -50,7 +50,7 @@ public class EasyModbusTests
     [Fact]
     public void LogLandsInTheDatabaseOnlyWhileSaveLogIsOn()
     {
-        var log = CLogHelper.InsTance;
+        var log = CLogHelper.Instance;
         var on = Guid.NewGuid().ToString();
         var off = Guid.NewGuid().ToString();
         log.SaveLog = true;
