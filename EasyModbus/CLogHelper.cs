@@ -43,7 +43,7 @@ namespace EasyModbus
                 System.IO.FileInfo oldDateDb = new System.IO.FileInfo(DbFilePath);
                 if (oldDateDb.Length > 1024 * 1024 * 30)
                 {
-                    oldDateDb.MoveTo(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(DbFilePath), "LogInfoLog" + DateTime.Now.ToString("yyy-MM-dd HH") + ".db"));
+                    oldDateDb.MoveTo(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(DbFilePath), "LogInfoLog" + DateTime.Now.ToString("yyyy-MM-dd HH") + ".db"));
                 }
             }
 
