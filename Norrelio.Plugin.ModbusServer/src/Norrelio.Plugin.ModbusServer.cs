@@ -31,7 +31,7 @@ public class ModbusServerPluginDefinition : ISourcePluginDefinition
 
     private byte[] GetEmbeddedIconBytes()
     {
-        using var stream = GetType().Assembly.GetManifestResourceStream($"Norrelio.Plugin.ModbusServer.icon.png");
+        using var stream = GetType().Assembly.GetManifestResourceStream("Norrelio.Plugin.ModbusServer.icon.png");
         if (stream == null) return Array.Empty<byte>();
 
         var bytes = new byte[stream.Length];
