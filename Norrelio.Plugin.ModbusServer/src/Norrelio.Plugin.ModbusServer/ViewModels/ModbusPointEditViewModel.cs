@@ -22,14 +22,14 @@ namespace Norrelio.ViewModels
         [ObservableProperty] private string _unit = string.Empty;
         [ObservableProperty] private string _notes = string.Empty;
 
-        public List<ModbusPointArea> Areas { get; } = Enum.GetValues(typeof(ModbusPointArea)).Cast<ModbusPointArea>().ToList();
-        public List<SourceItemAccess> Accesses { get; } = Enum.GetValues(typeof(SourceItemAccess)).Cast<SourceItemAccess>().ToList();
+        public List<ModbusPointArea> Areas { get; } = Enum.GetValues<ModbusPointArea>().ToList();
+        public List<SourceItemAccess> Accesses { get; } = Enum.GetValues<SourceItemAccess>().ToList();
 
         public List<string> ValueTypes { get; } = new List<string> { "(auto)" };
 
         public ModbusPointEditViewModel(ModbusPointDto? point = null)
         {
-            foreach (var vt in Enum.GetValues(typeof(SourceValueType)).Cast<SourceValueType>())
+            foreach (var vt in Enum.GetValues<SourceValueType>())
             {
                 ValueTypes.Add(vt.ToString());
             }
